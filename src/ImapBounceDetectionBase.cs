@@ -26,8 +26,7 @@ public abstract class ImapBounceDetectionBase
 	public virtual void ValidateFolder(ImapClient client)
 	{
 		// Scans the inbox; use the other overload for any other folder.
-		IMailFolder folder = client.Inbox;
-		ValidateFolder( client, folder );
+		ValidateFolder( client, client.Inbox );
 	}
 
 	/// <summary>
@@ -104,8 +103,7 @@ public abstract class ImapBounceDetectionBase
 	{
 		// A null folder falls back to the inbox, so callers may pass null to mean the inbox.
 		folder ??= client.Inbox;
-		var message = folder.GetMessage( uid );
-		return message;
+		return folder.GetMessage( uid );
 	}
 	/// <summary>
 	/// Deletes the message.
